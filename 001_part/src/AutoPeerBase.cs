@@ -82,6 +82,11 @@ public abstract class AutoPeerBase : MonoBehaviour
         private bool _inited;
         private TextureFormat _dstFormat;
         private bool _deviceRegistered;
+        /// <summary>
+        /// Feeders of one peer share a device name, so only the feeder that added the device last
+        /// removes it; an older feeder disposed after its successor leaves the device in place.
+        /// </summary>
+        private static readonly Dictionary<string, RtFeeder> s_DeviceOwners = new Dictionary<string, RtFeeder>();
 
         public RtFeeder(string deviceName, RenderTexture src, int fps, int overrideW, int overrideH)
         {
@@ -106,6 +111,7 @@ public abstract class AutoPeerBase : MonoBehaviour
 
             _vi.AddDevice(DeviceName, _targetW, _targetH, Fps);
             _deviceRegistered = true;
+            s_DeviceOwners[DeviceName] = this;
 
             _dstFormat = vi.Format;
 
@@ -150,6 +156,7 @@ public abstract class AutoPeerBase : MonoBehaviour
 
             _vi.AddDevice(DeviceName, _targetW, _targetH, Fps);
             _deviceRegistered = true;
+            s_DeviceOwners[DeviceName] = this;
 
             _working = new RenderTexture(_targetW, _targetH, 0, RenderTextureFormat.ARGB32, RenderTextureReadWrite.sRGB)
             {
@@ -208,7 +215,7 @@ public abstract class AutoPeerBase : MonoBehaviour
 
         public void Dispose()
         {
-            if (_deviceRegistered)
+            if (_deviceRegistered && s_DeviceOwners.TryGetValue(DeviceName, out var owner) && owner == this)
             {
                 try { _vi?.RemoveDevice(DeviceName); } catch {}
                 _deviceRegistered = false;
@@ -965,6 +972,7 @@ public abstract class AutoPeerBase : MonoBehaviour
             else
             {
                 BlitStreamFrame(_rxCpuTex);
+                if (ComsManager.Instance != null) ComsManager.Instance.remoteBufferManager.PushVideoFrame(outputTexture);
                 OnRemoteFrameDisplayed();
             }
         }

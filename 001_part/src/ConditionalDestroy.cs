@@ -21,4 +21,9 @@ public class ConditionalDestroy : ConditionalBase
 
     [Tooltip("Set false to ignore compute mode checks for this conditional.")]
     public bool checkComputeMode = true;
+
+    void Update()
+    {
+        if (MatchesOnce(useSelfContext, role, computeMode, checkRole, checkComputeMode)) Destroy(gameObject);
+    }
 }

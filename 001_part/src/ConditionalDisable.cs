@@ -27,4 +27,13 @@ public class ConditionalDisable : ConditionalBase
     public bool checkComputeMode = true;
 
     // TriggerRequirement and conditionalEnabled are in ConditionalBase
+
+    void Update()
+    {
+        if (!MatchesOnce(useSelfContext, role, computeMode, checkRole, checkComputeMode)) return;
+        foreach (var component in componentsToDisable)
+        {
+            if (component != null) component.enabled = false;
+        }
+    }
 }

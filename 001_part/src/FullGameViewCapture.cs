@@ -31,6 +31,9 @@ public class FullGameViewCapture : MonoBehaviour
     {
         EnsureRT();
 
+        // The host streams what this captures.
+        OnCaptured += rt => { if (ComsManager.Instance.hostPeer != null) ComsManager.Instance.hostPeer.inputTexture = rt; };
+
         // The loop starts only when the peer asked for Cloud mode and this side is host; otherwise
         // nothing is captured automatically.
         if (ComsManager.Instance.userComputeModeFromPeer == ComputeMode.Cloud)

@@ -9,6 +9,19 @@ public class StreamView : MonoBehaviour
 
     void Start()
     {
+        SetApplicationFramerate();
+    }
+
+    /// <summary>
+    /// Shows the latest remote frame from the shared buffer, paced at the remote stream's fps.
+    /// </summary>
+    void Update()
+    {
+        var coms = ComsManager.Instance;
+        if (coms == null) return;
+
+        coms.remoteBufferManager.ConfigureVideoPlayback(GetRemoteStreamFps());
+        streamTexture = coms.remoteBufferManager.GetVideoFrame();
     }
 
     /// <summary>

@@ -87,7 +87,7 @@ namespace Byn.Awrtc
     {
         readonly PeerFactory _factory;
         readonly NetworkConfig _network;
-        WebRtcCSharp.MediaConfig _media = new WebRtcCSharp.MediaConfig();
+        MediaConfig _config = new MediaConfig();
         SignalingClient _signaling;
         PollingPeer _peer;
         IPollingMediaStream _remote;
@@ -105,23 +105,29 @@ namespace Byn.Awrtc
             _network = network;
         }
 
-        /// <summary>Fails when video is asked of a device that was never added.</summary>
+        /// <summary>
+        /// Keeps the config, which the call applies when its peer is made; fails when video is
+        /// asked of a device that was never added.
+        /// </summary>
         public void Configure(MediaConfig config)
         {
-            if (config.Video && !HasDevice(config.VideoDeviceName))
-            {
-                _events.Add(new ErrorEventArgs(CallEventType.ConfigurationFailed, "no video device " + config.VideoDeviceName));
-                return;
-            }
-            _media = new WebRtcCSharp.MediaConfig { audio = config.Audio, video = config.Video };
-            if (config.Video) _media.videoDeviceName = config.VideoDeviceName;
-            if (config.IdealWidth.HasValue) _media.idealWidth = config.IdealWidth.Value;
-            if (config.IdealHeight.HasValue) _media.idealHeight = config.IdealHeight.Value;
-            if (config.IdealFrameRate.HasValue) _media.idealFrameRate = config.IdealFrameRate.Value;
-            if (config.VideoBitrateKbits.HasValue) _media.videoBitrateKbits = config.VideoBitrateKbits.Value;
-            if (config.VideoContentHint != null) _media.videoContentHint = config.VideoContentHint;
-            foreach (var codec in config.VideoCodecs ?? new string[0]) _media.videoCodecs.Add(codec);
-            _events.Add(new CallEventArgs(CallEventType.ConfigurationComplete));
+            _config = config;
+            _events.Add(config.Video && !HasDevice(config.VideoDeviceName)
+                ? new ErrorEventArgs(CallEventType.ConfigurationFailed, "no video device " + config.VideoDeviceName)
+                : new CallEventArgs(CallEventType.ConfigurationComplete));
+        }
+
+        WebRtcCSharp.MediaConfig ToPeerConfig(MediaConfig config)
+        {
+            var media = new WebRtcCSharp.MediaConfig { audio = config.Audio, video = config.Video };
+            if (config.Video) media.videoDeviceName = config.VideoDeviceName;
+            if (config.IdealWidth.HasValue) media.idealWidth = config.IdealWidth.Value;
+            if (config.IdealHeight.HasValue) media.idealHeight = config.IdealHeight.Value;
+            if (config.IdealFrameRate.HasValue) media.idealFrameRate = config.IdealFrameRate.Value;
+            if (config.VideoBitrateKbits.HasValue) media.videoBitrateKbits = config.VideoBitrateKbits.Value;
+            if (config.VideoContentHint != null) media.videoContentHint = config.VideoContentHint;
+            foreach (var codec in config.VideoCodecs ?? new string[0]) media.videoCodecs.Add(codec);
+            return media;
         }
 
         bool HasDevice(string name)
@@ -158,7 +164,10 @@ namespace Byn.Awrtc
                 foreach (var url in server.Urls) ice.urls.Add(url);
                 config.servers.Add(ice);
             }
-            _peer = _factory.CreatePollingPeer(config, _media, false);
+            using (var media = ToPeerConfig(_config))
+            {
+                _peer = _factory.CreatePollingPeer(config, media, false);
+            }
             _peer.CreateDataChannel("reliable", true);
             _peer.CreateDataChannel("unreliable", false);
             _id = new ConnectionId(++s_nextId);
@@ -297,7 +306,6 @@ namespace Byn.Awrtc
             ClosePeer();
             _signaling?.Dispose();
             _signaling = null;
-            _media.Dispose();
             _disposed = true;
         }
     }

@@ -52,6 +52,7 @@ namespace UnityEngine
         public static void RunFrame()
         {
             if (HasQuit) return;
+            if (!Screen.IsCreated()) Screen.Create();
             var frameStart = Clock.Elapsed;
             Time.time = Time.unscaledTime = Now;
             Time.frameCount++;
