@@ -235,6 +235,9 @@ public class UserPeer : AutoPeerBase
 
             yield return new WaitForSeconds(wait); // honors Unity time (incl. editor pause)
             yield return ClaimAndCall();
+            // A successful claim resets _retries; this loop follows it rather than taking the reset
+            // for another loop ahead of it.
+            lastRetries = _retries;
         }
         // Cleared only when connected; a loop that exits early leaves the field to whichever loop
         // is still running.
