@@ -222,9 +222,9 @@ namespace Byn.Awrtc
                     _accepted = true;
                     _events.Add(new CallAcceptedEventArgs(_id));
                 }
-                if (state == PollingPeer.ConnectionState.Disconnected && _accepted) End();
                 ReceiveData();
                 ReceiveFrame();
+                if (state == PollingPeer.ConnectionState.Disconnected && _accepted) End();
             }
             var events = _events.ToArray();
             _events.Clear();
@@ -252,7 +252,9 @@ namespace Byn.Awrtc
                     _peer?.AddSignalingMessage(m.data);
                     break;
                 case "left":
-                    if (_peer != null) End();
+                    if (_peer == null) break;
+                    ReceiveData();
+                    End();
                     break;
                 case "error":
                     if (_peer != null) break;

@@ -78,6 +78,7 @@ namespace UnityEngine
             foreach (var go in Objects.ToArray()) Object.Destroy(go);
             Coroutines.Clear();
             QuitRequested = HasQuit = false;
+            Screen = new RenderTexture(Screen.width, Screen.height, 0);
             Application.targetFrameRate = -1;
             SceneManagement.SceneManager.Reset();
         }

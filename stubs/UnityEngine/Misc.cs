@@ -92,6 +92,7 @@ namespace UnityEngine.SceneManagement
 
         internal static void Reset()
         {
+            sceneLoaded = null;
             Loaded.Clear();
             Loaded.Add(_active = "Core");
         }
