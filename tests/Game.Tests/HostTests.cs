@@ -39,15 +39,6 @@ public class HostTests : GameTest
         Assert.Equal(room, again);
     }
 
-    Remote ConnectUser(ComsManager coms)
-    {
-        string room = null;
-        Assert.True(Run(() => (room = ClaimRoom()) != null));
-        var user = CallRoom(room);
-        Assert.True(Run(() => coms.hostPeer.IsConnected));
-        return user;
-    }
-
     [Fact]
     public void OnConnectTheHostSendsItsStreamSettings()
     {

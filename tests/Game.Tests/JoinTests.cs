@@ -9,10 +9,7 @@ public class JoinTests : GameTest
     [Fact]
     public void TheHostStreamsWhatItCaptures()
     {
-        var coms = Build(PeerRole.Host).GetComponent<ComsManager>();
-        string room = null;
-        Assert.True(Run(() => (room = ClaimRoom()) != null));
-        var user = CallRoom(room);
+        var user = ConnectUser(Build(PeerRole.Host).GetComponent<ComsManager>());
         user.Call.Send("CM:Cloud");
         user.Call.Send("SCN:Web");
 
@@ -28,9 +25,7 @@ public class JoinTests : GameTest
     public void FramesSentToTheUserReachItsScreen()
     {
         var coms = Build(PeerRole.User).GetComponent<ComsManager>();
-        var reg = JsonUtility.FromJson<HostRegisterResp>(Post("/host/register"));
-        var host = NewRemote("view_cam");
-        host.Call.Listen(reg.room);
+        var host = Host("view_cam");
         Assert.True(Run(() => host.Has(CallEventType.CallAccepted)));
         host.Show(10, 200, 90);
         Assert.True(Run(() => Pixel(EngineLoop.Screen, 80, 45)[0] == 10));

@@ -6,16 +6,6 @@ using Xunit;
 
 public class UserTests : GameTest
 {
-    /// <summary>The test plays a registered host listening in its room.</summary>
-    Remote Host(string videoDevice = null, string registration = null)
-    {
-        var reg = JsonUtility.FromJson<HostRegisterResp>(registration ?? Post("/host/register"));
-        var host = NewRemote(videoDevice);
-        host.Call.Listen(reg.room);
-        Assert.True(Run(() => host.Has(CallEventType.WaitForIncomingCall)));
-        return host;
-    }
-
     [Fact]
     public void UserRetriesWithAGrowingWaitThenConnectsAndLeaves()
     {
