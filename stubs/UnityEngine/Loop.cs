@@ -29,6 +29,9 @@ namespace UnityEngine
 
         public static bool HasQuit { get; private set; }
 
+        /// <summary>The camera's own image handed to OnRenderImage as its source, reused each frame.</summary>
+        static RenderTexture CameraImage = new RenderTexture(0, 0, 0);
+
         internal static float Now => (float)(Clock.Elapsed.TotalSeconds + _offset);
 
         /// <summary>Moves the clock forward, as if that much time had passed.</summary>
@@ -92,9 +95,10 @@ namespace UnityEngine
         {
             foreach (var b in behaviours.Where(b => Live(b) && Component.FindMessage(b.GetType(), "OnRenderImage") != null))
             {
-                var source = new RenderTexture(Screen.width, Screen.height, 0);
-                Graphics.Blit(Screen, source);
-                b.Send("OnRenderImage", source, Screen);
+                if (CameraImage.width != Screen.width || CameraImage.height != Screen.height)
+                    CameraImage = new RenderTexture(Screen.width, Screen.height, 0);
+                Graphics.Blit(Screen, CameraImage);
+                b.Send("OnRenderImage", CameraImage, Screen);
             }
         }
 
