@@ -104,10 +104,10 @@ struct LazyFrame { Frame frame; };
 struct AudioFrames { AudioChunk chunk; };
 
 struct VideoDevice { int width, height, fps; Frame frame; uint64_t seq = 0; };
-struct AudioDevice { std::deque<AudioChunk> chunks; uint64_t nextSeq = 0; };
-struct OutputDevice { std::string name; std::map<std::pair<int, int>, std::deque<int16_t>> queues; };
+struct OutputDevice { std::string name; std::map<std::pair<int, int>, std::deque<AudioChunk>> queues; };
 static std::map<std::string, VideoDevice> g_videoDevices;
-static std::map<std::string, AudioDevice> g_audioDevices;
+static std::set<std::string> g_audioDevices;
+static uint64_t g_frameSeq = 0;
 static std::vector<OutputDevice> g_outputs;
 static const size_t MaxQueuedChunks = 500;
 
@@ -140,7 +140,7 @@ struct Peer {
   std::vector<Channel> channels;
   std::deque<std::pair<int, std::vector<uint8_t>>> inbox;
   std::deque<AudioChunk> toOutput;
-  uint64_t lastVideoSeq = 0, nextAudioSeq = 0;
+  uint64_t lastVideoSeq = 0;
   Stats stats;
 };
 static std::set<Peer*> g_peers;
@@ -412,18 +412,6 @@ API void CSharp_WebRtcCSharp_PollingPeer_Update(Peer* p) {
          std::to_string(f.rotation) + "\n" + Encode(f.rgba.data(), f.rgba.size()));
     p->stats.framesSent++;
   }
-  auto ad = g_audioDevices.find(cfg.audioDeviceName);
-  if (p->local->audio && g_allowRecording && ad != g_audioDevices.end()) {
-    AudioDevice& d = ad->second;
-    uint64_t first = d.nextSeq - d.chunks.size();
-    for (uint64_t seq = std::max(first, p->nextAudioSeq); seq < d.nextSeq; seq++) {
-      const AudioChunk& c = d.chunks[seq - first];
-      Send(p, "AUDIO\n" + std::to_string(c.rate) + " " + std::to_string(c.channels) + "\n" +
-           Encode((const uint8_t*)c.samples.data(), c.samples.size() * 2));
-      p->stats.audioSent++;
-    }
-    p->nextAudioSeq = d.nextSeq;
-  }
 }
 API void CSharp_WebRtcCSharp_PollingPeer_Close(Peer* p) {
   if (p->state == Connecting || p->state == Connected) Send(p, "CLOSE");
@@ -466,7 +454,6 @@ API void CSharp_WebRtcCSharp_PollingPeer_AddSignalingMessage(Peer* p, const char
   std::string type, line;
   std::getline(in, type);
   p->stats.messagesReceived++;
-  p->stats.bytesReceived += strlen(msg);
   Log(LS_VERBOSE, "signaling message " + type);
   if (type == "OFFER" || type == "ANSWER") {
     int video = 0, audio = 0;
@@ -478,8 +465,11 @@ API void CSharp_WebRtcCSharp_PollingPeer_AddSignalingMessage(Peer* p, const char
     if (type == "OFFER") Send(p, "ANSWER\n" + Tracks(p) + ChannelLines(p));
     SetState(p, Connected);
   } else if (type == "CHANNEL") {
-    std::istringstream rest(in.str().substr(type.size() + 1));
-    ReadChannels(p, rest);
+    // A channel made after connecting goes last, as it did on the side that made it.
+    std::getline(in, line);
+    bool found = line.size() < 2;
+    for (auto& c : p->channels) found = found || c.label == line.substr(2);
+    if (!found) p->channels.push_back({line.substr(2), line[0] == '1'});
   } else if (type == "CLOSE") {
     SetState(p, Disconnected);
   } else if (p->state != Connected) {
@@ -490,6 +480,7 @@ API void CSharp_WebRtcCSharp_PollingPeer_AddSignalingMessage(Peer* p, const char
     index = atoi(line.c_str());
     std::getline(in, line);
     p->inbox.push_back({index, Decode(line)});
+    p->stats.bytesReceived += p->inbox.back().second.size();
   } else if (type == "VIDEO") {
     Frame f;
     std::getline(in, line);
@@ -655,13 +646,13 @@ API int CSharp_WebRtcCSharp_VideoInput_UpdateFrame(VideoInput*, const char* name
   for (int r = 0; r < h; r++) {
     memcpy(&f.rgba[(size_t)r * w * 4], data + (size_t)(firstRowIsBottom ? h - 1 - r : r) * w * 4, (size_t)w * 4);
   }
-  d->second.seq++;
+  d->second.seq = ++g_frameSeq;
   return 1;
 }
 API void CSharp_WebRtcCSharp_delete_AudioInput(AudioInput* a) { delete a; }
 API void CSharp_WebRtcCSharp_AudioInput_AddDevice(AudioInput*, const char* name) {
   if (!name) return ArgumentNull("name");
-  g_audioDevices[name];
+  g_audioDevices.insert(name);
   Log(LS_INFO, "audio device " + std::string(name) + " added");
 }
 API void CSharp_WebRtcCSharp_AudioInput_RemoveDevice(AudioInput*, const char* name) {
@@ -671,10 +662,15 @@ API void CSharp_WebRtcCSharp_AudioInput_RemoveDevice(AudioInput*, const char* na
 API int CSharp_WebRtcCSharp_AudioInput_UpdateFrame(AudioInput*, const char* name, int rate, int channels, const int16_t* data, int length) {
   if (!name) { ArgumentNull("name"); return -1; }
   if (!data) { ArgumentNull("data"); return -1; }
-  auto d = g_audioDevices.find(name);
-  if (d == g_audioDevices.end() || length < 0) return -1;
-  Push(d->second.chunks, AudioChunk{rate, channels, std::vector<int16_t>(data, data + length)});
-  d->second.nextSeq++;
+  if (!g_audioDevices.count(name) || length < 0) return -1;
+  // Only peers connected now and recording now get these samples.
+  for (Peer* p : g_peers) {
+    if (!g_allowRecording || p->state != Connected || p->local->mute || !p->local->audio ||
+        p->local->config.audioDeviceName != name) continue;
+    Send(p, "AUDIO\n" + std::to_string(rate) + " " + std::to_string(channels) + "\n" +
+         Encode((const uint8_t*)data, (size_t)length * 2));
+    p->stats.audioSent++;
+  }
   return length;
 }
 API void CSharp_WebRtcCSharp_delete_AudioOutput(AudioOutput* a) { delete a; }
@@ -691,7 +687,7 @@ API void CSharp_WebRtcCSharp_AudioOutput_Update(AudioOutput*) {
     for (auto& o : g_outputs) {
       if (o.name != p->local->config.audioOutputDevice) continue;
       auto& q = o.queues[{p->config.identity.groupId, p->config.identity.peerId}];
-      for (auto& c : p->toOutput) q.insert(q.end(), c.samples.begin(), c.samples.end());
+      for (auto& c : p->toOutput) q.push_back(std::move(c));
       p->toOutput.clear();
     }
   }
@@ -702,14 +698,35 @@ API void* CSharp_WebRtcCSharp_AudioOutput_GetTrackIdentity(AudioOutput*, int id)
   for (auto& q : g_outputs[id].queues) v->v.push_back(PeerIdentity{q.first.first, q.first.second});
   return v;
 }
-API int CSharp_WebRtcCSharp_AudioOutput_DequeueAudioSamples(AudioOutput*, int id, int groupId, int peerId, int, int, int16_t* out, int length) {
+// Nearest sample for the rate; each output channel mixes the input channels that fall on it, or copies one.
+static AudioChunk Resample(const AudioChunk& c, int rate, int channels) {
+  AudioChunk out{rate, channels};
+  size_t frames = c.rate > 0 && c.channels > 0 ? c.samples.size() / c.channels * rate / c.rate : 0;
+  for (size_t i = 0; i < frames; i++) {
+    const int16_t* in = &c.samples[i * c.rate / rate * c.channels];
+    for (int ch = 0; ch < channels; ch++) {
+      int sum = 0, n = 0;
+      for (int k = ch; k < c.channels; k += channels, n++) sum += in[k];
+      out.samples.push_back((int16_t)(n ? sum / n : in[ch % c.channels]));
+    }
+  }
+  return out;
+}
+API int CSharp_WebRtcCSharp_AudioOutput_DequeueAudioSamples(AudioOutput*, int id, int groupId, int peerId, int rate, int channels, int16_t* out, int length) {
   if (!out) { ArgumentNull("array_ptr"); return 0; }
   if (id < 0 || id >= (int)g_outputs.size()) { OutOfRange("id"); return 0; }
   auto q = g_outputs[id].queues.find({groupId, peerId});
-  if (q == g_outputs[id].queues.end()) return 0;
-  int n = std::min(length, (int)q->second.size());
-  std::copy(q->second.begin(), q->second.begin() + n, out);
-  q->second.erase(q->second.begin(), q->second.begin() + n);
+  if (q == g_outputs[id].queues.end() || rate <= 0 || channels <= 0) return 0;
+  int n = 0;
+  while (!q->second.empty() && n + channels <= length) {
+    AudioChunk& c = q->second.front();
+    if (c.rate != rate || c.channels != channels) c = Resample(c, rate, channels);
+    int take = std::min((int)c.samples.size(), (length - n) / channels * channels);
+    std::copy(c.samples.begin(), c.samples.begin() + take, out + n);
+    c.samples.erase(c.samples.begin(), c.samples.begin() + take);
+    n += take;
+    if (c.samples.empty()) q->second.pop_front();
+  }
   return n;
 }
 API void CSharp_WebRtcCSharp_delete_AudioManager(AudioManager* a) { delete a; }

@@ -39,6 +39,13 @@ public class MediaTests
         remote.FreeCurrentImage();
         Assert.False(remote.HasFrame());
         Assert.Null(remote.GetFrame());
+
+        // A device added again under its name, as a rebuilt feeder does, is sent from its first frame.
+        var input = Pair.Factory.GetVideoInput();
+        input.AddDevice("cam-a", 2, 2, 30);
+        input.UpdateFrame("cam-a", Picture, Picture.Length, 2, 2, 0, false);
+        p.Pump();
+        Assert.True(remote.HasFrame());
     }
 
     [Fact]
@@ -124,6 +131,8 @@ public class MediaTests
     {
         var audio = Pair.Factory.GetAudioInput();
         audio.AddDevice("mic");
+        // Fed before the call: not part of it.
+        audio.UpdateFrame("mic", 48000, 1, new short[] { 9 }, 1);
         var p = new Pair(new MediaConfig { audio = true, audioDeviceName = "mic" }).Connect();
         Assert.Equal(4, audio.UpdateFrame("mic", 48000, 2, new short[] { 100, -100, 200, -200 }, 4));
         p.Pump();
@@ -148,6 +157,10 @@ public class MediaTests
         p.Pump();
         manager.SetAllowRecording(true);
         Assert.Null(remote.DequeueAudioFrames());
+        audio.UpdateFrame("mic", 48000, 2, new short[] { 2, 2 }, 2);
+        p.Pump();
+        Assert.Equal(1u, remote.DequeueAudioFrames().GetNumberOfFrames());
+        Assert.Null(remote.DequeueAudioFrames());
         audio.RemoveDevice("mic");
         Assert.Equal(-1, audio.UpdateFrame("mic", 48000, 1, new short[1], 1));
     }
@@ -165,6 +178,7 @@ public class MediaTests
             B = Pair.Factory.CreatePollingPeer(config, new MediaConfig { audioOutputDevice = "speaker" }, false)
         }.Connect();
         audio.UpdateFrame("mic-out", 16000, 1, new short[] { 5, 6, 7 }, 3);
+        audio.UpdateFrame("mic-out", 8000, 2, new short[] { 10, 20, 30, 40 }, 4);
         p.Pump();
         output.Update();
 
@@ -172,10 +186,11 @@ public class MediaTests
         Assert.Equal(1, ids.Count);
         Assert.Equal(3, ids[0].groupId);
         Assert.Equal(7, ids[0].peerId);
+        // Samples come out at the asked rate and channel count: nearest sample, channels mixed.
         var buffer = new short[8];
         Assert.Equal(0, output.DequeueAudioSamples(id, 3, 8, 16000, 1, buffer, 8));
-        Assert.Equal(3, output.DequeueAudioSamples(id, 3, 7, 16000, 1, buffer, 8));
-        Assert.Equal(new short[] { 5, 6, 7 }, buffer[0..3]);
+        Assert.Equal(7, output.DequeueAudioSamples(id, 3, 7, 16000, 1, buffer, 8));
+        Assert.Equal(new short[] { 5, 6, 7, 15, 15, 35, 35 }, buffer[0..7]);
         Assert.Throws<ArgumentOutOfRangeException>(() => output.GetTrackIdentity(id + 1));
     }
 

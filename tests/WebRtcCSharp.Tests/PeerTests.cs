@@ -85,7 +85,7 @@ public class PeerTests
         a.Send(1, new byte[] { 1, 2, 3 }, 0, 3);
         p.Pump();
         Assert.Contains("\"bytesSent\":3", a.DequeueStats());
-        Assert.Contains("\"messagesReceived\":", p.B.DequeueStats());
+        Assert.Contains("\"bytesReceived\":3", p.B.DequeueStats());
     }
 
     [Fact]
@@ -107,6 +107,14 @@ public class PeerTests
         p.Pump();
         Assert.Equal(new[] { (1, "middle") }, Pair.Received(p.B));
         Assert.Equal(new[] { (0, "back") }, Pair.Received(p.A));
+
+        // A channel made after connecting gets the next index on both sides.
+        p.A.CreateDataChannel("late", true);
+        p.Pump();
+        Assert.Equal("late", p.B.GetDataChannelLabel(2));
+        Assert.True(p.A.Send(2, Encoding.UTF8.GetBytes("on late"), 0, 7));
+        p.Pump();
+        Assert.Equal(new[] { (2, "on late") }, Pair.Received(p.B));
     }
 
     [Fact]
