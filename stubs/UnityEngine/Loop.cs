@@ -34,8 +34,17 @@ namespace UnityEngine
 
         internal static float Now => (float)(Clock.Elapsed.TotalSeconds + _offset);
 
-        /// <summary>Moves the clock forward, as if that much time had passed.</summary>
-        public static void StepClock(float seconds) => _offset += seconds;
+        /// <summary>
+        /// Moves the clock forward, as if that much time had passed; web requests in flight get up
+        /// to that time to finish.
+        /// </summary>
+        public static void StepClock(float seconds)
+        {
+            _offset += seconds;
+            Task[] pending;
+            lock (PendingRequests) pending = PendingRequests.ToArray();
+            Task.WaitAll(pending, TimeSpan.FromSeconds(seconds));
+        }
 
         /// <summary>
         /// Runs frames until the condition holds or the app quits, at most timeoutSeconds of real
