@@ -560,6 +560,8 @@ public class HostPeer : AutoPeerBase
         while (!_connected && gameObject.activeInHierarchy)
         {
             yield return new WaitForSeconds(delay);
+            // A user that connected during the wait keeps its call.
+            if (_connected) break;
             if (!string.IsNullOrEmpty(room))
                 _call.Listen(room);
             else

@@ -235,12 +235,12 @@ public class UserPeer : AutoPeerBase
 
             yield return new WaitForSeconds(wait); // honors Unity time (incl. editor pause)
             yield return ClaimAndCall();
-            // A successful claim resets _retries; this loop follows it rather than taking the reset
-            // for another loop ahead of it.
-            lastRetries = _retries;
+            // A successful claim resets _retries and ends the retrying; a failure of the call it
+            // placed starts a new loop.
+            if (_retries == 0) break;
         }
-        // Cleared only when connected; a loop that exits early leaves the field to whichever loop
-        // is still running.
+        // Cleared when connected or after a successful claim; a loop that exits early leaves the
+        // field to whichever loop is still running.
         _retryCo = null;
     }
 

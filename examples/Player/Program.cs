@@ -61,6 +61,11 @@ public static class PlayerScene
             go.AddComponent<GamePicture>();
             coms.hostPeer = go.AddComponent<HostPeer>();
             coms.hostPeer.streamingSettings.streaming = streaming;
+            coms.hostPeer.streamingSettings.VideoDowngradeOrder = new[]
+            {
+                new QualityConfig { streamFps = 15, resolutionScale = 0.75f },
+                new QualityConfig { streamFps = 15, resolutionScale = 0.5f },
+            };
             go.AddComponent<HostConnectionGuard>();
             SceneManager.sceneLoaded += (scene, mode) =>
             {

@@ -59,26 +59,27 @@ public class HostTests : GameTest
     [Fact]
     public void ResolutionDownAppliesTheNextValidStepOnly()
     {
-        var step = new QualityConfig { streamFps = 30, applicationFps = 30, resolutionScale = 0.5f };
-        var coms = Build(PeerRole.Host, go => go.GetComponent<HostPeer>().streamingSettings.VideoDowngradeOrder = new[] { step })
-            .GetComponent<ComsManager>();
+        var coms = Build(PeerRole.Host).GetComponent<ComsManager>();
         var user = ConnectUser(coms);
         var pm = ProgramManager.Instance;
 
+        // The Player's host steps down to 3/4 and then 1/2 of its resolution.
         user.Call.Send("RES_DOWN");
-        Assert.True(Run(() => user.Messages.Contains("SET:80:45:30:30")));
-        Assert.Equal(80, pm.ResolutionInt2.x);
-        Assert.Equal(80, pm.main.renderTexture.width);
-        Assert.Equal(30, Application.targetFrameRate);
+        Assert.True(Run(() => user.Messages.Contains("SET:120:67:15:15")));
+        Assert.Equal(120, pm.main.renderTexture.width);
+        Assert.Equal(15, Application.targetFrameRate);
         Assert.Equal("ResolutionTip", pm.notificationManager.CurrentNotification);
+        user.Call.Send("RES_DOWN");
+        Assert.True(Run(() => user.Messages.Contains("SET:80:45:15:15")));
 
         // No steps left: nothing changes.
         user.Call.Send("RES_DOWN");
         Wait(1f);
-        Assert.Single(user.Messages.Where(m => m.StartsWith("SET:80")));
+        Assert.Single(user.Messages, m => m.StartsWith("SET:80"));
 
         // A step whose stream fps is not in Main.FpsSteps stops there.
-        coms.hostPeer.streamingSettings.VideoDowngradeOrder = new[] { step, new QualityConfig { streamFps = 25, resolutionScale = 0.25f } };
+        var steps = coms.hostPeer.streamingSettings.VideoDowngradeOrder;
+        coms.hostPeer.streamingSettings.VideoDowngradeOrder = steps.Append(new QualityConfig { streamFps = 25, resolutionScale = 0.25f }).ToArray();
         user.Call.Send("RES_DOWN");
         Assert.True(Run(() => Logs.Contains("QualityConfig streamFps 25 is not in Main.FpsSteps.")));
         Assert.Equal(80, pm.ResolutionInt2.x);
@@ -167,6 +168,9 @@ public class HostTests : GameTest
         squatter.Call.Dispose();
         Wait(8f);
 
-        CallRoom("room-1");
+        // A user that connects during a wait keeps its call when the wait ends.
+        var user = CallRoom("room-1");
+        Wait(8f);
+        Assert.False(user.Has(CallEventType.CallEnded));
     }
 }

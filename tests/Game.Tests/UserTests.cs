@@ -17,6 +17,9 @@ public class UserTests : GameTest
         var host = Host();
         Wait(5f);
         Assert.True(Run(() => host.Has(CallEventType.CallAccepted) && coms.userPeer.IsConnected));
+        // The claim that went through ends the retrying: the call is not replaced.
+        Wait(2f);
+        Assert.False(host.Has(CallEventType.CallEnded));
         Assert.Null(ClaimRoom());
 
         Application.Quit();
