@@ -204,10 +204,19 @@ static void Convert(const Frame& f, int format, uint8_t* out) {
 }
 
 // ---- signalling ----
+static std::string ChannelLine(const Channel& c) { return std::string("\n") + (c.reliable ? "1 " : "0 ") + c.label; }
 static std::string ChannelLines(const Peer* p) {
   std::string s;
-  for (auto& c : p->channels) s += "\n" + std::string(c.reliable ? "1 " : "0 ") + c.label;
+  for (auto& c : p->channels) s += ChannelLine(c);
   return s;
+}
+// Adds the channel unless one of its label is there; says whether it did.
+static bool AddChannel(std::vector<Channel>& list, const Channel& c) {
+  for (auto& own : list) {
+    if (own.label == c.label) return false;
+  }
+  list.push_back(c);
+  return true;
 }
 static std::string Tracks(const Peer* p) {
   return std::string(p->local->video ? "1 " : "0 ") + (p->local->audio ? "1" : "0");
@@ -435,17 +444,17 @@ API char* CSharp_WebRtcCSharp_PollingPeer_DequeueSignalingMessage(Peer* p) {
   p->outgoing.pop_front();
   return Dup(m);
 }
-static void ReadChannels(Peer* p, std::istream& in) {
-  std::vector<Channel> merged;
+// The channels in a message's remaining lines. An offer or answer puts them ahead of the peer's
+// own, so both sides keep the offerer's order; a channel made after connecting goes after them,
+// as it did on the side that made it.
+static void ReadChannels(Peer* p, std::istream& in, bool theirsFirst) {
+  std::vector<Channel> theirs;
   std::string line;
   while (std::getline(in, line)) {
-    if (line.size() >= 2) merged.push_back({line.substr(2), line[0] == '1'});
+    if (line.size() >= 2) theirs.push_back({line.substr(2), line[0] == '1'});
   }
-  for (auto& own : p->channels) {
-    bool found = false;
-    for (auto& c : merged) found = found || c.label == own.label;
-    if (!found) merged.push_back(own);
-  }
+  std::vector<Channel> merged = theirsFirst ? theirs : p->channels;
+  for (auto& c : theirsFirst ? p->channels : theirs) AddChannel(merged, c);
   p->channels = merged;
 }
 API void CSharp_WebRtcCSharp_PollingPeer_AddSignalingMessage(Peer* p, const char* msg) {
@@ -461,15 +470,11 @@ API void CSharp_WebRtcCSharp_PollingPeer_AddSignalingMessage(Peer* p, const char
     std::istringstream(line) >> video >> audio;
     p->remote->video = video != 0;
     p->remote->audio = audio != 0;
-    ReadChannels(p, in);
+    ReadChannels(p, in, true);
     if (type == "OFFER") Send(p, "ANSWER\n" + Tracks(p) + ChannelLines(p));
     SetState(p, Connected);
   } else if (type == "CHANNEL") {
-    // A channel made after connecting goes last, as it did on the side that made it.
-    std::getline(in, line);
-    bool found = line.size() < 2;
-    for (auto& c : p->channels) found = found || c.label == line.substr(2);
-    if (!found) p->channels.push_back({line.substr(2), line[0] == '1'});
+    ReadChannels(p, in, false);
   } else if (type == "CLOSE") {
     SetState(p, Disconnected);
   } else if (p->state != Connected) {
@@ -510,13 +515,10 @@ API void CSharp_WebRtcCSharp_PollingPeer_AddSignalingMessage(Peer* p, const char
 }
 API void CSharp_WebRtcCSharp_PollingPeer_CreateDataChannel(Peer* p, const char* label, int reliable) {
   if (!label) return ArgumentNull("label");
-  for (auto& c : p->channels) {
-    if (c.label == label) return;
-  }
-  p->channels.push_back({label, reliable != 0});
+  if (!AddChannel(p->channels, {label, reliable != 0})) return;
   if (p->state != Connected) return;
   if (p->renegotiation) p->negotiationNeeded = true;
-  Send(p, "CHANNEL\n" + std::string(reliable ? "1 " : "0 ") + label);
+  Send(p, "CHANNEL" + ChannelLine(p->channels.back()));
 }
 API int CSharp_WebRtcCSharp_PollingPeer_CountOpenedDataChannels(Peer* p) {
   return p->state == Connected ? (int)p->channels.size() : 0;
