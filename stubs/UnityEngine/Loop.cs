@@ -41,9 +41,14 @@ namespace UnityEngine
         public static void StepClock(float seconds)
         {
             _offset += seconds;
+            WaitForRequests(TimeSpan.FromSeconds(seconds));
+        }
+
+        static void WaitForRequests(TimeSpan limit)
+        {
             Task[] pending;
             lock (PendingRequests) pending = PendingRequests.ToArray();
-            Task.WaitAll(pending, TimeSpan.FromSeconds(seconds));
+            Task.WaitAll(pending, limit);
         }
 
         /// <summary>
@@ -134,7 +139,7 @@ namespace UnityEngine
         {
             foreach (var b in LiveBehaviours()) b.Send("OnApplicationQuit");
             foreach (var go in Objects.ToArray()) Object.Destroy(go);
-            Task.WaitAll(PendingRequests.ToArray(), 2000);
+            WaitForRequests(TimeSpan.FromSeconds(2));
             PendingRequests.Clear();
             HasQuit = true;
         }
