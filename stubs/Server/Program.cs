@@ -129,7 +129,7 @@ app.Map("/ws", async context =>
         {
             if (room == null && m.type == "listen" && m.room != null)
             {
-                var fresh = new Room { listener = me };
+                var fresh = new Room { name = m.room, listener = me };
                 if (rooms.TryAdd(m.room, fresh))
                 {
                     room = fresh;
@@ -158,7 +158,7 @@ app.Map("/ws", async context =>
     {
         if (room != null && room.listener == me)
         {
-            rooms.TryRemove(new KeyValuePair<string, Room>(rooms.FirstOrDefault(p => p.Value == room).Key ?? "", room));
+            rooms.TryRemove(new KeyValuePair<string, Room>(room.name, room));
             if (room.caller != null) await room.caller.Send(new Message { type = "left" }, json);
         }
         else if (room != null)
@@ -177,7 +177,7 @@ class Host { public string hostId = "", room = ""; public DateTime seen; public 
 class Key { public string hostKey; }
 class Leave { public string room, hostId; }
 class Message { public string type, room, data; }
-class Room { public Side listener ; public Side caller; }
+class Room { public string name; public Side listener; public Side caller; }
 
 /// <summary>One side of a room: sends one at a time, reads whole messages.</summary>
 class Side
