@@ -194,7 +194,9 @@ public abstract class AutoPeerBase : MonoBehaviour
 
         private void OnReadback(AsyncGPUReadbackRequest r)
         {
-            if (!r.done || r.hasError) return;
+            // A readback requested before Reconfigure changed the size is dropped, so old-size
+            // bytes are never pushed under the new dimensions.
+            if (!r.done || r.hasError || r.width != _targetW || r.height != _targetH) return;
 
             var native = r.GetData<byte>();
             // The buffer is resized to the actual readback length, because the device format from

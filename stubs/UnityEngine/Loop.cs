@@ -73,6 +73,8 @@ namespace UnityEngine
             var frameStart = Clock.Elapsed;
             Time.time = Time.unscaledTime = Now;
             Time.frameCount++;
+            var readbacks = Rendering.AsyncGPUReadback.Answers.ToArray();
+            Rendering.AsyncGPUReadback.Answers.Clear();
             var behaviours = LiveBehaviours();
             foreach (var b in behaviours.OfType<MonoBehaviour>().Where(b => !b.started && Live(b)))
             {
@@ -80,6 +82,7 @@ namespace UnityEngine
                 b.Send("Start");
             }
             foreach (var b in behaviours.Where(Live)) b.Send("Update");
+            foreach (var answer in readbacks) answer();
             ResumeCoroutines(false);
             Render(behaviours);
             ResumeCoroutines(true);
@@ -94,6 +97,7 @@ namespace UnityEngine
         {
             foreach (var go in Objects.ToArray()) Object.Destroy(go);
             Coroutines.Clear();
+            Rendering.AsyncGPUReadback.Answers.Clear();
             QuitRequested = HasQuit = false;
             Screen = new RenderTexture(Screen.width, Screen.height, 0);
             Application.targetFrameRate = -1;

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: textures held as RGBA32 pixels in memory, Graphics.Blit,
 // AsyncGPUReadback and ScreenCapture working on those pixels.
 using System;
+using System.Collections.Generic;
 using Unity.Collections;
 
 namespace UnityEngine
@@ -133,6 +134,8 @@ namespace UnityEngine.Rendering
     public struct AsyncGPUReadbackRequest
     {
         internal byte[] data;
+        public int width { get; internal set; }
+        public int height { get; internal set; }
         public bool done => data != null;
         public bool hasError => data == null;
         public NativeArray<T> GetData<T>(int layer = 0) where T : struct => new NativeArray<T>((T[])(object)data);
@@ -140,10 +143,17 @@ namespace UnityEngine.Rendering
 
     public static class AsyncGPUReadback
     {
-        /// <summary>Answers at once with a copy of the texture's RGBA32 pixels.</summary>
+        /// <summary>Answers of this frame's requests, which EngineLoop gives in the next frame.</summary>
+        internal static readonly List<Action> Answers = new List<Action>();
+
+        /// <summary>
+        /// Copies the texture's RGBA32 pixels now and answers in the next frame after its Update,
+        /// as a GPU answers some frames later.
+        /// </summary>
         public static void Request(Texture src, int mipIndex, TextureFormat dstFormat, Action<AsyncGPUReadbackRequest> callback)
         {
-            callback?.Invoke(new AsyncGPUReadbackRequest { data = (byte[])src.pixels.Clone() });
+            var request = new AsyncGPUReadbackRequest { data = (byte[])src.pixels.Clone(), width = src.width, height = src.height };
+            Answers.Add(() => callback?.Invoke(request));
         }
     }
 }

@@ -63,6 +63,14 @@ public class HostTests : GameTest
         var user = ConnectUser(coms);
         var pm = ProgramManager.Instance;
 
+        // A picture red on the left and green on the right: a frame read back at the old size
+        // and sent under the new one would show green at the left edge of its second row.
+        var picture = new byte[160 * 90 * 4];
+        for (int i = 0; i < 160 * 90; i++) { picture[i * 4 + (i % 160 < 80 ? 0 : 1)] = 255; picture[i * 4 + 3] = 255; }
+        var source = new Texture2D(160, 90);
+        source.LoadRawTextureData(picture);
+        Graphics.Blit(source, coms.hostPeer.inputTexture);
+
         // The Player's host steps down to 3/4 and then 1/2 of its resolution.
         user.Call.Send("RES_DOWN");
         Assert.True(Run(() => user.Messages.Contains("SET:120:67:15:15")));
@@ -76,6 +84,8 @@ public class HostTests : GameTest
         user.Call.Send("RES_DOWN");
         Wait(1f);
         Assert.Single(user.Messages, m => m.StartsWith("SET:80"));
+        Assert.DoesNotContain(user.Events.OfType<FrameUpdateEventArgs>(),
+            f => !f.Frame.Buffer.Take(4).SequenceEqual(f.Frame.Buffer.Skip(f.Frame.Width * 4).Take(4)));
 
         // A step whose stream fps is not in Main.FpsSteps stops there.
         var steps = coms.hostPeer.streamingSettings.VideoDowngradeOrder;
