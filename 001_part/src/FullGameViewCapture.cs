@@ -45,6 +45,12 @@ public class FullGameViewCapture : MonoBehaviour
         }
     }
 
+    void OnEnable()
+    {
+        // A loop that OnDisable stopped starts again when the component is enabled again.
+        if (loop != null) loop = StartCoroutine(CaptureLoop());
+    }
+
     void OnDisable()
     {
         // Stopping the loop before releasing the textures keeps Capture from running on destroyed
