@@ -106,14 +106,13 @@ public abstract class AutoPeerBase : MonoBehaviour
             // Reconfigure do nothing.
             if (_inited || _src == null) return;
 
-            var vi = UnityCallFactory.Instance.VideoInput;
-            _vi = vi;
+            _vi = UnityCallFactory.Instance.VideoInput;
 
             _vi.AddDevice(DeviceName, _targetW, _targetH, Fps);
             _deviceRegistered = true;
             s_DeviceOwners[DeviceName] = this;
 
-            _dstFormat = vi.Format;
+            _dstFormat = _vi.Format;
 
             _working = new RenderTexture(_targetW, _targetH, 0, RenderTextureFormat.ARGB32, RenderTextureReadWrite.sRGB)
             {
@@ -714,7 +713,7 @@ public abstract class AutoPeerBase : MonoBehaviour
         RtFeeder tmp = null;
         try
         {
-            var fps = settings.fps > 0 ? settings.fps : (int)defaultFPS;
+            var fps = settings.fps > 0 ? settings.fps : defaultFPS;
             int w = settings.width > 0 ? settings.width : 0;
             int h = settings.height > 0 ? settings.height : 0;
 
@@ -998,7 +997,7 @@ public abstract class AutoPeerBase : MonoBehaviour
             return;
         }
 
-        if (s == "RES_DOWN")
+        if (s == PeerProtocol.CmdResolutionDown)
         {
             OnResolutionDownRequest();
             return;

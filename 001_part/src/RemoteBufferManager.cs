@@ -149,7 +149,6 @@ public class RemoteBufferManager
         if (_videoBufferCount == 0) return null;
 
         int displayIndex;
-        int frameSequence;
         
         // video buffering mode
         if (!_videoConfigured || _videoFrameInterval <= 0f)
@@ -180,11 +179,9 @@ public class RemoteBufferManager
         }
 
         // Debug current frame we are trying to display. 
-        var rtX = _videoBuffer[displayIndex];
-        frameSequence = _videoBufferSequence[displayIndex];
-        _lastDisplayedVideoSequence = frameSequence;
+        _lastDisplayedVideoSequence = _videoBufferSequence[displayIndex];
 
-        return rtX;
+        return _videoBuffer[displayIndex];
     }
 
     /// <summary>

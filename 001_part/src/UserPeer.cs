@@ -137,7 +137,7 @@ public class UserPeer : AutoPeerBase
         }
 
         // The host answers each RES_DOWN with at most one downgrade step.
-        SendData("RES_DOWN", true); // here we request step-down
+        SendData(PeerProtocol.CmdResolutionDown, true); // here we request step-down
         Debug.Log("Resolution scale downgrade requested. Reason: " + reason);
         return true;
     }
