@@ -14,7 +14,7 @@ public class HostPeer : AutoPeerBase
     /// <summary>
     /// Found lazily through CheckMain, so it can still be null when Main is not yet in the scene.
     /// </summary>
-    private Main m;
+    private Main _main;
     private string _hostId;
     private Coroutine _heartbeatCo;
     private Coroutine _reconnectCo;
@@ -101,18 +101,18 @@ public class HostPeer : AutoPeerBase
         ApplicationHelper.SetTargetFrameRate(fps);
 
         CheckMain();
-        if (m == null)
+        if (_main == null)
         {
             return;
         }
 
         if (fps > 0)
         {
-            m.TargetFrameRate = fps;
+            _main.TargetFrameRate = fps;
         }
         if (width > 0 && height > 0)
         {
-            m.DefaultResolution = new int2(width, height);
+            _main.DefaultResolution = new int2(width, height);
         }
     }
     private void ResetStreamingFromMain()
@@ -124,14 +124,14 @@ public class HostPeer : AutoPeerBase
         CheckMain();
 
         var pm = ProgramManager.Instance;
-        if (m == null || pm == null) return;
+        if (_main == null || pm == null) return;
 
         int2 res = pm.ResolutionInt2;
         // A zero-sized ProgramManager resolution falls back to Main's default, for example
         // 1920x1080 when width and height were copied in CopySettingsToMain.
         if (res.x <= 0 || res.y <= 0)
         {
-            res = m.DefaultResolution;
+            res = _main.DefaultResolution;
         }
 
         var streaming = streamingSettings.streaming;
@@ -153,8 +153,8 @@ public class HostPeer : AutoPeerBase
 
     private void CheckMain()
     {
-        if (m == null)
-            m = FindFirstObjectByType<Main>();
+        if (_main == null)
+            _main = FindFirstObjectByType<Main>();
     }
 
     protected override System.Collections.IEnumerator StartSignalingAsync()
@@ -192,10 +192,10 @@ public class HostPeer : AutoPeerBase
     protected override void ContinueAfterRecreateDataOnly()
     {
         CheckMain();
-        if (m != null)
+        if (_main != null)
         {
             // If inputTexture is not set, set it to the renderTexture
-            RenderTexture rt = m.DoUseAntiAliasing ? m.ppRenderTexture : m.renderTexture;
+            RenderTexture rt = _main.DoUseAntiAliasing ? _main.ppRenderTexture : _main.renderTexture;
             if (rt != null && inputTexture == null)
                 inputTexture = rt;
         }
@@ -354,8 +354,8 @@ public class HostPeer : AutoPeerBase
         }
 
         CheckMain();
-        if (m != null && m.TargetFrameRate > 0)
-            return m.TargetFrameRate;
+        if (_main != null && _main.TargetFrameRate > 0)
+            return _main.TargetFrameRate;
 
 
         if (Application.targetFrameRate > 0)
@@ -431,9 +431,9 @@ public class HostPeer : AutoPeerBase
         // Stream fps wins over application fps for the host's render rate; for example, streamFps
         // 30 with applicationFps 60 renders at 30.
         int fps = step.streamFps > 0 ? step.streamFps : step.applicationFps;
-        if (m != null && fps > 0)
+        if (_main != null && fps > 0)
         {
-            m.TargetFrameRate = fps;
+            _main.TargetFrameRate = fps;
             ApplicationHelper.SetTargetFrameRate(fps);
         }
 
