@@ -1,6 +1,6 @@
 // Stand-in for the game's control-plane server and its signaling server, in one program bound to
 // the loopback address on its command line: dotnet run -- http://127.0.0.1:PORT [ICE URL ...]
-// Control plane (JSON bodies as in 001_part/src/CpResponseTypes.cs):
+// Control plane (JSON bodies as in Game/src/CpResponseTypes.cs):
 //   POST /host/register {hostKey}  -> {hostId, room}   (a known key keeps its id and room)
 //   POST /host/heartbeat {hostKey: hostId} -> {ok}
 //   POST /host/unregister {hostKey: hostId} -> {ok}
